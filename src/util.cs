@@ -1,0 +1,1233 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Mail;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Schema;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+using Microsoft.Win32;
+
+namespace x509cert
+{
+	/// <summary>
+	/// With AutoDual, COM clients bind to an interface generated from the public members, so
+	/// reordering them or changing their signatures changes what those clients see.
+	/// </summary>
+	[ProgId("x509cert.util")]
+	[ClassInterface(ClassInterfaceType.AutoDual)]
+	[ComVisible(true)]
+	public class util : UtilBase
+	{
+		/// <summary>
+		/// Shared validation flag: ValidarXML sets it and Xsd_erros clears it.
+		/// </summary>
+		public static bool ret;
+
+		/// <summary>
+		/// Maps a two-letter state code to its two-digit numeric code. The comparison is
+		/// case-sensitive, so "sp" returns 0, as does any code not listed.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static int CodUFIBGE(string UF)
+		{
+			if (Operators.CompareString(UF, "RO", TextCompare: false) == 0)
+			{
+				return 11;
+			}
+			if (Operators.CompareString(UF, "AC", TextCompare: false) == 0)
+			{
+				return 12;
+			}
+			if (Operators.CompareString(UF, "AM", TextCompare: false) == 0)
+			{
+				return 13;
+			}
+			if (Operators.CompareString(UF, "RR", TextCompare: false) == 0)
+			{
+				return 14;
+			}
+			if (Operators.CompareString(UF, "PA", TextCompare: false) == 0)
+			{
+				return 15;
+			}
+			if (Operators.CompareString(UF, "AP", TextCompare: false) == 0)
+			{
+				return 16;
+			}
+			if (Operators.CompareString(UF, "TO", TextCompare: false) == 0)
+			{
+				return 17;
+			}
+			if (Operators.CompareString(UF, "MA", TextCompare: false) == 0)
+			{
+				return 21;
+			}
+			if (Operators.CompareString(UF, "PI", TextCompare: false) == 0)
+			{
+				return 22;
+			}
+			if (Operators.CompareString(UF, "CE", TextCompare: false) == 0)
+			{
+				return 23;
+			}
+			if (Operators.CompareString(UF, "RN", TextCompare: false) == 0)
+			{
+				return 24;
+			}
+			if (Operators.CompareString(UF, "PB", TextCompare: false) == 0)
+			{
+				return 25;
+			}
+			if (Operators.CompareString(UF, "PE", TextCompare: false) == 0)
+			{
+				return 26;
+			}
+			if (Operators.CompareString(UF, "AL", TextCompare: false) == 0)
+			{
+				return 27;
+			}
+			if (Operators.CompareString(UF, "SE", TextCompare: false) == 0)
+			{
+				return 28;
+			}
+			if (Operators.CompareString(UF, "BA", TextCompare: false) == 0)
+			{
+				return 29;
+			}
+			if (Operators.CompareString(UF, "MG", TextCompare: false) == 0)
+			{
+				return 31;
+			}
+			if (Operators.CompareString(UF, "ES", TextCompare: false) == 0)
+			{
+				return 32;
+			}
+			if (Operators.CompareString(UF, "RJ", TextCompare: false) == 0)
+			{
+				return 33;
+			}
+			if (Operators.CompareString(UF, "SP", TextCompare: false) == 0)
+			{
+				return 35;
+			}
+			if (Operators.CompareString(UF, "PR", TextCompare: false) == 0)
+			{
+				return 41;
+			}
+			if (Operators.CompareString(UF, "SC", TextCompare: false) == 0)
+			{
+				return 42;
+			}
+			if (Operators.CompareString(UF, "RS", TextCompare: false) == 0)
+			{
+				return 43;
+			}
+			if (Operators.CompareString(UF, "MS", TextCompare: false) == 0)
+			{
+				return 50;
+			}
+			if (Operators.CompareString(UF, "MT", TextCompare: false) == 0)
+			{
+				return 51;
+			}
+			if (Operators.CompareString(UF, "GO", TextCompare: false) == 0)
+			{
+				return 52;
+			}
+			if (Operators.CompareString(UF, "DF", TextCompare: false) == 0)
+			{
+				return 53;
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Returns the trimmed text of the first element named tag, found by regex rather than by
+		/// an XML parser.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private string ExtrairTag(string xml, string tag)
+		{
+			// The tag name goes into the pattern unescaped. "<"+tag also matches longer element
+			// names that start with tag. "." does not cross line breaks, so an element spread over
+			// several lines is not found. The lazy ".*?" stops at the first closing tag.
+			Regex regex = new Regex("<" + tag + @"[^\\>]*>.*?<\/" + tag + ">");
+			Match match = regex.Match(xml);
+			// Only a bare "<tag>" is stripped, so when the element has attributes its opening tag
+			// stays in the result. No match gives an empty string. Example:
+			// ExtrairTag("<r><cStat>104</cStat></r>", "cStat") returns "104".
+			string text = match.Value.Replace("<" + tag + ">", string.Empty).Replace("</" + tag + ">", string.Empty).Trim();
+			return text;
+		}
+
+		/// <summary>
+		/// Removes every character that is invalid in a file name. The result can be empty.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static string NomeArquivo(string valor)
+		{
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				valor = valor.Replace(c.ToString(), string.Empty);
+			}
+			return valor;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeRetRecepcao(string tbAmb, string noSerieCert, string hostWS, string nRec, bool trace)
+		{
+			// The general key and each value read from it must exist, or ToString on null throws.
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			Certificado certificado = new Certificado();
+			string text;
+			// A URL that contains ".asmx" after position 0 selects the typed SOAP client, with a
+			// header object and the version taken from VersaoXML. Any other URL uses the
+			// string-based client, with version 2.00 fixed in both header and body.
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				string text2;
+				NFeRetRecepcao2.NfeRetRecepcao2 nfeRetRecepcao = new NFeRetRecepcao2.NfeRetRecepcao2();
+				NFeRetRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRetRecepcao2.nfeCabecMsg();
+				NFeRetRecepcao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
+				// A UF that CodUFIBGE does not know is sent as cUF "0" without any check.
+				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
+				nfeRetRecepcao.Url = hostWS;
+				nfeRetRecepcao.nfeCabecMsgValue = nfeCabecMsg;
+				// The proxy key and all four of its values must exist. A null key or value makes
+				// the ToString calls throw.
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text3 = registryKey2.GetValue("ProxyUser").ToString();
+				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				{
+					// With trace on, each MsgBox blocks the call until the user closes it. This
+					// one also shows the proxy password.
+					if (trace)
+					{
+						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text2);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeRetRecepcao.Proxy = webProxy;
+				}
+				nfeRetRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				// The request is built by string concatenation, so tbAmb and nRec must not contain
+				// markup, or LoadXml fails or produces a different document.
+				string text5 = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.LoadXml(text5);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeRetRecepcao.nfeRetRecepcao2(xmlDocument.DocumentElement);
+				text2 = xmlNode.InnerXml;
+				nfeRetRecepcao.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerXml);
+				}
+				// The file is named after cStat, e.g. "104NfeRetRecepcao.xml". An earlier reply
+				// with the same cStat is overwritten, and an empty cStat gives plain
+				// "NfeRetRecepcao.xml". An empty CaminhoRetornoNFe means the startup folder.
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text2, "cStat").Replace("AnomesdiaHorario", string.Empty)) + "NfeRetRecepcao.xml");
+				streamWriter.WriteLine("<NfeRetRecepcao versao=\"" + nfeCabecMsg.versaoDados + "\">" + text2 + "</NfeRetRecepcao>");
+				streamWriter.Close();
+				string text7 = string.Empty;
+				// Each pass records the current cStat, cuts everything up to and including the
+				// next "</protNFe>" (10 characters, hence the +10), then records the xMotivo found
+				// in the text that remains. The loop ends when "<protNFe" is gone or sits at
+				// position 0.
+				while (text2.IndexOf("<protNFe") > 0)
+				{
+					text7 = text7 + ExtrairTag(text2, "cStat") + " - ";
+					text2 = text2.Substring(text2.IndexOf("</protNFe>") + 10, text2.Length - (text2.IndexOf("</protNFe>") + 10));
+					text7 = text7 + ExtrairTag(text2, "xMotivo") + "\r\n";
+				}
+				// Closing tags left in the summary after the last cut are removed here.
+				text7 = text7.Replace("</retConsReciNFe>", string.Empty).Replace("</Envelope>", string.Empty);
+				registryKey.Close();
+				// An empty summary falls back to the whole text content of the reply.
+				text = ((text7 == string.Empty) ? xmlNode.InnerText : text7);
+			}
+			else
+			{
+				sefazNfeRetRecepcao.NfeRetRecepcao nfeRetRecepcao2 = new sefazNfeRetRecepcao.NfeRetRecepcao();
+				nfeRetRecepcao2.Url = hostWS;
+				nfeRetRecepcao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string text8 = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
+				string text5 = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + text8 + "\r\nDados: " + text5);
+				}
+				string text2 = nfeRetRecepcao2.nfeRetRecepcao(text8, text5);
+				nfeRetRecepcao2.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(text2);
+				}
+				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text2, "cStat")) + "NfeRetRecepcao.xml");
+				streamWriter2.WriteLine(text2);
+				streamWriter2.Close();
+				string text7 = string.Empty;
+				while (text2.IndexOf("<protNFe") > 0)
+				{
+					text7 = text7 + ExtrairTag(text2, "cStat") + " - ";
+					text2 = text2.Substring(text2.IndexOf("</protNFe>") + 10, text2.Length - (text2.IndexOf("</protNFe>") + 10));
+					text7 = text7 + ExtrairTag(text2, "xMotivo") + "\r\n";
+				}
+				registryKey.Close();
+				// This path returns the summary even when it is empty, with no fallback.
+				text = text7;
+			}
+			return text;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeInutilizacao(string noSerieCert, string hostWS, string pathXML, bool trace)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			Certificado certificado = new Certificado();
+			string result;
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				NFeInutilizacao2.NfeInutilizacao2 nfeInutilizacao = new NFeInutilizacao2.NfeInutilizacao2();
+				NFeInutilizacao2.nfeCabecMsg nfeCabecMsg = new NFeInutilizacao2.nfeCabecMsg();
+				NFeInutilizacao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
+				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text2 = registryKey2.GetValue("ProxyUser").ToString();
+				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				{
+					string empty;
+					if (trace)
+					{
+						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeInutilizacao.Proxy = webProxy;
+				}
+				nfeInutilizacao.Url = hostWS;
+				nfeInutilizacao.nfeCabecMsgValue = nfeCabecMsg;
+				nfeInutilizacao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				XmlDocument xmlDocument = new XmlDocument();
+				// With a null resolver, Load does not fetch external DTDs or entities that the
+				// file refers to.
+				xmlDocument.XmlResolver = null;
+				xmlDocument.Load(pathXML);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeInutilizacao.nfeInutilizacaoNF2(xmlDocument.DocumentElement);
+				nfeInutilizacao.Dispose();
+				string innerXml = xmlNode.InnerXml;
+				// The name joins ano, CNPJ, mod, serie, nNFIni and nNFFin from the request. For
+				// ano 13, CNPJ c, mod 55, serie 1 and range 10 to 20 it gives
+				// "inut13c5511020.xml", so repeating the same range overwrites the file.
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoInutilizacao").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoInutilizacao").ToString()) + "\\inut" + NomeArquivo(ExtrairTag(xmlDocument.DocumentElement.InnerXml, "ano") + ExtrairTag(xmlDocument.DocumentElement.InnerXml, "CNPJ") + ExtrairTag(xmlDocument.DocumentElement.InnerXml, "mod") + ExtrairTag(xmlDocument.DocumentElement.InnerXml, "serie") + ExtrairTag(xmlDocument.DocumentElement.InnerXml, "nNFIni") + ExtrairTag(xmlDocument.DocumentElement.InnerXml, "nNFFin")) + ".xml");
+				streamWriter.WriteLine(innerXml);
+				streamWriter.Close();
+				registryKey.Close();
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerXml);
+				}
+				innerXml = ExtrairTag(innerXml, "cStat");
+				// Only cStat is returned, or the whole reply text when cStat is not found.
+				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+			}
+			else
+			{
+				sefazNfeInutilizacaoNF.NfeInutilizacao nfeInutilizacao2 = new sefazNfeInutilizacaoNF.NfeInutilizacao();
+				nfeInutilizacao2.Url = hostWS;
+				nfeInutilizacao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
+				string text4 = string.Empty;
+				StreamReader streamReader = new StreamReader(pathXML);
+				// Lines are joined with nothing between them, so every line break is lost and text
+				// that spans two lines gets no separating space.
+				while (streamReader.Peek() >= 0)
+				{
+					text4 += streamReader.ReadLine();
+				}
+				streamReader.Close();
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + text4);
+				}
+				string text = nfeInutilizacao2.nfeInutilizacaoNF(cabecMsg, text4);
+				if (trace)
+				{
+					Interaction.MsgBox(text);
+				}
+				nfeInutilizacao2.Dispose();
+				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoInutilizacao").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoInutilizacao").ToString()) + "\\inut" + NomeArquivo(ExtrairTag(text4, "ano") + ExtrairTag(text4, "CNPJ") + ExtrairTag(text4, "mod") + ExtrairTag(text4, "serie") + ExtrairTag(text4, "nNFIni") + ExtrairTag(text4, "nNFFin")) + ".xml");
+				streamWriter2.WriteLine(text);
+				streamWriter2.Close();
+				registryKey.Close();
+				// This path returns only cStat, with no fallback, so the result can be empty.
+				result = ExtrairTag(text, "cStat");
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeCancelamento(string tpAmb, string noSerieCert, string hostWS, string pathXML, bool trace)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			Certificado certificado = new Certificado();
+			string result;
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				NFeCancelamento2.NfeCancelamento2 nfeCancelamento = new NFeCancelamento2.NfeCancelamento2();
+				NFeCancelamento2.nfeCabecMsg nfeCabecMsgValue = new NFeCancelamento2.nfeCabecMsg
+				{
+					cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString(),
+					versaoDados = registryKey.GetValue("VersaoXML").ToString()
+				};
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text2 = registryKey2.GetValue("ProxyUser").ToString();
+				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				{
+					string empty;
+					if (trace)
+					{
+						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeCancelamento.Proxy = webProxy;
+				}
+				nfeCancelamento.Url = hostWS;
+				nfeCancelamento.nfeCabecMsgValue = nfeCabecMsgValue;
+				nfeCancelamento.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.XmlResolver = null;
+				xmlDocument.Load(pathXML);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeCancelamento.nfeCancelamentoNF2(xmlDocument.DocumentElement);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerXml);
+				}
+				string innerXml = xmlNode.InnerXml;
+				// The reply is saved as "<chNFe>CancNfe.xml", so cancelling the same key again
+				// overwrites it.
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(xmlDocument.DocumentElement.InnerXml, "chNFe")) + "CancNfe.xml");
+				streamWriter.WriteLine(innerXml);
+				streamWriter.Close();
+				nfeCancelamento.Dispose();
+				registryKey.Close();
+				string text4 = ExtrairTag(innerXml, "xMotivo");
+				// The result is "cStat - xMotivo", or just cStat when there is no reason. cStat s
+				// with reason m gives "s - m".
+				innerXml = ExtrairTag(innerXml, "cStat") + ((!(text4 == string.Empty)) ? (" - " + text4) : string.Empty);
+				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+			}
+			else
+			{
+				sefazNfeCancelamento.NfeCancelamento nfeCancelamento2 = new sefazNfeCancelamento.NfeCancelamento();
+				nfeCancelamento2.Url = hostWS;
+				nfeCancelamento2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
+				string text5 = string.Empty;
+				StreamReader streamReader = new StreamReader(pathXML);
+				while (streamReader.Peek() >= 0)
+				{
+					text5 += streamReader.ReadLine();
+				}
+				streamReader.Close();
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + text5);
+				}
+				string text = nfeCancelamento2.nfeCancelamentoNF(cabecMsg, text5);
+				if (trace)
+				{
+					Interaction.MsgBox(text);
+				}
+				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text5, "chNFe")) + "CancNfe.xml");
+				streamWriter2.WriteLine(text);
+				streamWriter2.Close();
+				nfeCancelamento2.Dispose();
+				registryKey.Close();
+				text5 = ExtrairTag(text, "xMotivo");
+				result = ExtrairTag(text, "cStat") + ((!(text5 == string.Empty)) ? (" - " + text5) : string.Empty);
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeConsulta(string tpAmb, string noSerieCert, string hostWS, string chNFe, bool trace)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			Certificado certificado = new Certificado();
+			string text;
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				NFeConsulta2.NfeConsulta2 nfeConsulta = new NFeConsulta2.NfeConsulta2();
+				NFeConsulta2.nfeCabecMsg nfeCabecMsg = new NFeConsulta2.nfeCabecMsg();
+				NFeConsulta2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
+				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text3 = registryKey2.GetValue("ProxyUser").ToString();
+				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				{
+					if (trace)
+					{
+						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text2);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeConsulta.Proxy = webProxy;
+				}
+				nfeConsulta.Url = hostWS;
+				nfeConsulta.nfeCabecMsgValue = nfeCabecMsg;
+				nfeConsulta.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string text5 = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<chNFe>" + chNFe + "</chNFe>" + "</consSitNFe>";
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.LoadXml(text5);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeConsulta.nfeConsultaNF2(xmlDocument.DocumentElement);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerXml);
+				}
+				nfeConsulta.Dispose();
+				registryKey.Close();
+				string innerXml = xmlNode.InnerXml;
+				string text6 = ExtrairTag(innerXml, "xMotivo");
+				// The result is "cStat - <protNFe text> - xMotivo". If protNFe has attributes, its
+				// opening tag stays in the middle part. Only the other path saves the reply to
+				// disk.
+				innerXml = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(innerXml, "cStat"), " - "), ExtrairTag(innerXml, "protNFe"))).Trim().Replace("</retConsSitNFe>", string.Empty) + ((!(text6 == string.Empty)) ? (" - " + text6) : string.Empty);
+				text = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+			}
+			else
+			{
+				sefazNfeConsulta.NfeConsulta nfeConsulta2 = new sefazNfeConsulta.NfeConsulta();
+				nfeConsulta2.Url = hostWS;
+				nfeConsulta2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
+				string dadosMsg = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> <tpAmb>" + tpAmb + "</tpAmb><chNFe>" + chNFe + "</chNFe></consSitNFe>";
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
+				}
+				text = nfeConsulta2.nfeConsultaNF(cabecMsg, dadosMsg);
+				nfeConsulta2.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(text);
+				}
+				// The reply is saved as "<chNFe>Nfe.xml" and overwrites any earlier query for that
+				// key.
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text, "chNFe")) + "Nfe.xml");
+				streamWriter.WriteLine(text);
+				streamWriter.Close();
+				string text6 = ExtrairTag(text, "xMotivo");
+				registryKey.Close();
+				text = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(text, "cStat"), " - "), ExtrairTag(text, "protNFe"))).Trim() + ((!(text6 == string.Empty)) ? (" - " + text6) : string.Empty);
+			}
+			return text;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeStatusServico(string cUF, string tpAmb, string noSerieCert, string hostWS, bool trace)
+		{
+			Certificado certificado = new Certificado();
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			string text;
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				NFeStatusServico2.NfeStatusServico2 nfeStatusServico = new NFeStatusServico2.NfeStatusServico2();
+				NFeStatusServico2.nfeCabecMsg nfeCabecMsg = new NFeStatusServico2.nfeCabecMsg();
+				NFeStatusServico2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
+				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text3 = registryKey2.GetValue("ProxyUser").ToString();
+				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				{
+					if (trace)
+					{
+						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text2);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeStatusServico.Proxy = webProxy;
+				}
+				nfeStatusServico.Url = hostWS;
+				nfeStatusServico.nfeCabecMsgValue = nfeCabecMsg;
+				nfeStatusServico.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				// The body cUF comes from the parameter and the header cUF from the registry UF,
+				// so the two can differ.
+				string text5 = "<consStatServ xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<cUF>" + cUF + "</cUF>" + "</consStatServ>";
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.LoadXml(text5);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeStatusServico.nfeStatusServicoNF2(xmlDocument.DocumentElement);
+				nfeStatusServico.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerXml);
+				}
+				string innerXml = xmlNode.InnerXml;
+				innerXml = ExtrairTag(innerXml, "cStat").Replace("<NfeStatusServicoNF2Result>", string.Empty);
+				registryKey.Close();
+				// Only cStat is returned, or the whole reply text when cStat is not found.
+				text = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+			}
+			else
+			{
+				sefazNfeStatusServico.NfeStatusServico nfeStatusServico2 = new sefazNfeStatusServico.NfeStatusServico();
+				nfeStatusServico2.Url = hostWS;
+				nfeStatusServico2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
+				// Here both header and body take cUF from the registry UF.
+				string dadosMsg = "<consStatServ xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> <tpAmb>" + tpAmb + "</tpAmb>" + "<cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>" + "</consStatServ>";
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
+				}
+				text = nfeStatusServico2.nfeStatusServicoNF(cabecMsg, dadosMsg);
+				nfeStatusServico2.Dispose();
+				registryKey.Close();
+				if (trace)
+				{
+					Interaction.MsgBox(text);
+				}
+				text = ExtrairTag(text, "cStat");
+			}
+			return text;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string NfeRecepcao(string noSerieCert, string hostWS, string pathLoteXML, bool trace)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			Certificado certificado = new Certificado();
+			string result;
+			if (hostWS.IndexOf(".asmx") > 0)
+			{
+				NFeRecepcao2.NfeRecepcao2 nfeRecepcao = new NFeRecepcao2.NfeRecepcao2();
+				NFeRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRecepcao2.nfeCabecMsg();
+				NFeRecepcao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
+				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
+				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
+				string text2 = registryKey2.GetValue("ProxyUser").ToString();
+				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
+				registryKey2.Close();
+				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				{
+					string empty;
+					if (trace)
+					{
+						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
+						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+					}
+					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					WebProxy webProxy = new WebProxy();
+					Uri address = new Uri(text);
+					webProxy.Address = address;
+					webProxy.Credentials = credentials;
+					nfeRecepcao.Proxy = webProxy;
+				}
+				nfeRecepcao.Url = hostWS;
+				nfeRecepcao.nfeCabecMsgValue = nfeCabecMsg;
+				nfeRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string text4 = string.Empty;
+				StreamReader streamReader = new StreamReader(pathLoteXML);
+				while (streamReader.Peek() >= 0)
+				{
+					text4 += streamReader.ReadLine();
+				}
+				streamReader.Close();
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.XmlResolver = null;
+				// The batch file's lines were joined without separators, so the document is parsed
+				// without its line breaks.
+				xmlDocument.LoadXml(text4);
+				if (trace)
+				{
+					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
+				}
+				XmlNode xmlNode = nfeRecepcao.nfeRecepcaoLote2(xmlDocument.DocumentElement);
+				string innerXml = xmlNode.InnerXml;
+				nfeRecepcao.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(xmlNode.InnerText);
+				}
+				// Same file-name scheme as NfeRetRecepcao, so replies from both calls share one
+				// set of files and overwrite each other.
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(innerXml, "cStat")) + "NfeRetRecepcao.xml");
+				streamWriter.WriteLine("<NfeRetRecepcao versao=\"" + nfeCabecMsg.versaoDados + "\">" + innerXml + "</NfeRetRecepcao>");
+				streamWriter.Close();
+				// The batch file is moved aside only when this rejection text appears after
+				// position 0 of the reply.
+				if (innerXml.IndexOf("E448: Lote com muitas NF-e.") > 0)
+				{
+					// The new name is the first 20 characters after the last backslash, so a file
+					// name shorter than 20 characters makes Substring throw. For
+					// "...\12345678901234567890-lote.xml" the moved file becomes
+					// "12345678901234567890E448.xml".
+					string filename = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
+					string sourceFileName = pathLoteXML;
+					string destFileName = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename + "E448.xml";
+					// File.Move throws IOException when the destination already exists. By this
+					// point the reply file has already been written.
+					File.Move(sourceFileName, destFileName);
+				}
+				registryKey.Close();
+				innerXml = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(innerXml, "cStat"), " - "), ExtrairTag(innerXml, "xMotivo"))).Replace("</retEnviNFe>", string.Empty);
+				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+			}
+			else
+			{
+				sefazNfeRecepcao.NfeRecepcao nfeRecepcao2 = new sefazNfeRecepcao.NfeRecepcao();
+				nfeRecepcao2.Url = hostWS;
+				nfeRecepcao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string text5 = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
+				string text4 = string.Empty;
+				StreamReader streamReader2 = new StreamReader(pathLoteXML);
+				while (streamReader2.Peek() >= 0)
+				{
+					text4 += streamReader2.ReadLine();
+				}
+				streamReader2.Close();
+				if (trace)
+				{
+					Interaction.MsgBox("cabecMsg: " + text5 + "\r\nDados: " + text4);
+				}
+				string text = nfeRecepcao2.nfeRecepcaoLote(text5, text4);
+				nfeRecepcao2.Dispose();
+				if (trace)
+				{
+					Interaction.MsgBox(text);
+				}
+				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text, "cStat")) + "NfeRetRecepcao.xml");
+				streamWriter2.WriteLine(text);
+				streamWriter2.Close();
+				if (text.IndexOf("E448: Lote com muitas NF-e.") > 0)
+				{
+					string filename2 = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
+					string sourceFileName2 = pathLoteXML;
+					string destFileName2 = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename2 + "E448.xml";
+					File.Move(sourceFileName2, destFileName2);
+				}
+				registryKey.Close();
+				result = ExtrairTag(text, "cStat") + " - " + ExtrairTag(text, "xMotivo");
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string AssinarXML(string pathArquivo, string noSerieCert, string tagUri)
+		{
+			string text;
+			// A missing file produces a message instead of an exception.
+			if (!File.Exists(pathArquivo))
+			{
+				text = "Arquivo não existe: " + pathArquivo;
+			}
+			else
+			{
+				StreamReader streamReader = File.OpenText(pathArquivo);
+				string text2 = streamReader.ReadToEnd();
+				streamReader.Close();
+				AssinaturaDigital assinaturaDigital = new AssinaturaDigital();
+				System.Security.Cryptography.X509Certificates.X509Certificate2 x509Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2();
+				Certificado certificado = new Certificado();
+				// A serial number of "undefined" is treated as empty.
+				x509Certificate = certificado.BuscaNroSerie((noSerieCert == "undefined") ? string.Empty : noSerieCert);
+				if (assinaturaDigital.Assinar(text2, tagUri, x509Certificate) == 0)
+				{
+					// For "C:\lotes\123.xml", text3 is "C:\lotes\" and num is "123", giving
+					// "C:\lotes\\S123.xml". The doubled backslash comes from text3 already ending
+					// in one. num assumes a four-character extension such as ".xml".
+					string text3 = pathArquivo.Substring(0, pathArquivo.LastIndexOf("\\") + 1).Trim();
+					string num = pathArquivo.Substring(pathArquivo.LastIndexOf("\\") + 1, pathArquivo.Length - 4 - (pathArquivo.LastIndexOf("\\") + 1)).Trim();
+					// Earlier outputs are deleted first because File.Move throws when its
+					// destination exists.
+					if (File.Exists(text3 + "\\S" + num + ".xml"))
+					{
+						File.Delete(text3 + "\\S" + num + ".xml");
+					}
+					StreamWriter streamWriter = File.CreateText(text3 + "\\S" + num + ".xml");
+					streamWriter.Write(assinaturaDigital.XMLStringAssinado);
+					streamWriter.Close();
+					streamWriter.Dispose();
+					if (File.Exists(text3 + "\\S" + num + ".xml.xml"))
+					{
+						File.Delete(text3 + "\\S" + num + ".xml.xml");
+					}
+					// The unsigned source is renamed to "S<name>.xml.xml" and kept beside the
+					// signed file, so signing the same path a second time finds no file.
+					File.Move(pathArquivo, text3 + "\\S" + num + ".xml.xml");
+				}
+				// The signer's message is returned whether signing succeeded or not. A non-zero
+				// result from Assinar leaves every file untouched.
+				text = assinaturaDigital.mensagemResultado;
+			}
+			return text;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool ValidarXML(string pathXML, string pathSchema)
+		{
+			// The result lives in a static field that Xsd_erros clears, so concurrent validations
+			// share one flag.
+			ret = true;
+			XmlValidatingReader xmlValidatingReader = new XmlValidatingReader(new XmlTextReader(new StreamReader(pathXML)));
+			xmlValidatingReader.XmlResolver = null;
+			XmlSchemaCollection xmlSchemaCollection = new XmlSchemaCollection();
+			// The schema is registered for the NFe namespace only.
+			xmlSchemaCollection.Add("http://www.portalfiscal.inf.br/nfe", pathSchema);
+			xmlValidatingReader.Schemas.Add(xmlSchemaCollection);
+			xmlValidatingReader.ValidationEventHandler += Xsd_erros;
+			// Reading to the end drives validation. With a handler attached, schema errors call
+			// Xsd_erros instead of throwing, but malformed XML still throws XmlException.
+			while (xmlValidatingReader.Read())
+			{
+			}
+			xmlValidatingReader.Close();
+			return ret;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string DistribuicaoNFe(string chNFe, string nRec)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			// CaminhoTrabDownload is used as stored, with no fallback to the startup folder. A
+			// missing value makes ToString throw.
+			string str = registryKey.GetValue("CaminhoTrabDownload").ToString() + "\\";
+			// This matches names that have the access key between two hyphens, as in
+			// "a-<chNFe>-b.xml". The "Leitura" subfolder must exist, or GetFileSystemEntries
+			// throws.
+			string[] fileSystemEntries = Directory.GetFileSystemEntries(str + "Leitura\\", "*-" + chNFe + "-*.xml");
+			string text = string.Empty;
+			if (fileSystemEntries.Length == 0)
+			{
+				text = "Arquivo não encontrado!";
+			}
+			else
+			{
+				string text2 = string.Empty;
+				string[] array = fileSystemEntries;
+				// Only the last entry GetFileSystemEntries returns is kept. That order is not
+				// guaranteed, so with several matching files the chosen one can vary.
+				foreach (string text3 in array)
+				{
+					text2 = text3;
+				}
+				if (File.Exists(str + nRec + "-protNFe.xml"))
+				{
+					XmlDocument xmlDocument = new XmlDocument();
+					xmlDocument.XmlResolver = null;
+					xmlDocument.Load(str + nRec + "-protNFe.xml");
+					XmlNodeList childNodes = xmlDocument.DocumentElement.ChildNodes;
+					// Children before index 6 are never searched. If the document has fewer than
+					// seven children, Item(6) returns null and reading xmlNode.InnerXml below
+					// throws NullReferenceException.
+					XmlNode xmlNode = childNodes.Item(6);
+					// When several children contain the key, the last one wins. When none does,
+					// child 6 is used whatever key it holds.
+					for (int j = 6; j < childNodes.Count; j++)
+					{
+						if (childNodes.Item(j).InnerXml.IndexOf("<chNFe>" + chNFe + "</chNFe>") > 0)
+						{
+							xmlNode = childNodes.Item(j);
+						}
+					}
+					StringBuilder stringBuilder = new StringBuilder();
+					stringBuilder.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">");
+					// The SignatureNode registry value is inserted exactly as stored, with no
+					// escaping.
+					stringBuilder.Append("<NFe xmlns=\"http://www.portalfiscal.inf.br/nfe\">" + Conversions.ToString(registryKey.GetValue("SignatureNode")) + "</NFe>");
+					StreamReader streamReader = new StreamReader(text2);
+					while (!streamReader.EndOfStream)
+					{
+						// Every line of the invoice file loses its first 38 characters before it
+						// is appended. A line shorter than 38 characters makes Remove throw
+						// ArgumentOutOfRangeException.
+						stringBuilder.Append(streamReader.ReadLine().Remove(0, 38));
+					}
+					streamReader.Close();
+					// Only a closing infProt tag is written here, so the InfProtNode registry
+					// value must hold the opening infProt tag and its content for the output to be
+					// well-formed.
+					stringBuilder.Append("<protNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">" + Conversions.ToString(registryKey.GetValue("InfProtNode")) + "</infProt>");
+					stringBuilder.Append(xmlNode.InnerXml);
+					stringBuilder.Append("</protNFe>");
+					stringBuilder.Append("</nfeProc>");
+					// An earlier procNfe file for the same key is overwritten.
+					StreamWriter streamWriter = new StreamWriter(str + "Leitura\\" + chNFe + "-procNfe.xml");
+					streamWriter.Write(stringBuilder.ToString());
+					streamWriter.Close();
+					text = str + "Leitura\\" + chNFe + "-procNfe.xml";
+				}
+				else
+				{
+					Interaction.MsgBox("Arquivo " + str + nRec + "-protNFe.xml não encontrado!", MsgBoxStyle.OkOnly | MsgBoxStyle.Information);
+					text = "Arquivo não encontrado!";
+				}
+			}
+			registryKey.Close();
+			return text;
+		}
+
+		/// <summary>
+		/// Sends a plain-text message through the SMTP settings in the ConfiguracaoEmail key. It
+		/// returns true when sent, or false after showing the error.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool EnviaEmail(string emailDest, string assunto, string msg, string pathFile)
+		{
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoEmail");
+			bool result;
+			try
+			{
+				SmtpClient smtpClient = new SmtpClient(registryKey.GetValue("SMTP").ToString());
+				// SSL is enabled only when the value is exactly "Sim".
+				smtpClient.EnableSsl = (registryKey.GetValue("SSL").ToString() == "Sim");
+				smtpClient.Credentials = new NetworkCredential(registryKey.GetValue("UsuarioEmail").ToString(), registryKey.GetValue("SenhaEmail").ToString());
+				MailMessage mailMessage = new MailMessage();
+				mailMessage.Sender = new MailAddress(registryKey.GetValue("Email").ToString(), registryKey.GetValue("NomeUsuario").ToString());
+				mailMessage.From = new MailAddress(registryKey.GetValue("Email").ToString(), registryKey.GetValue("NomeUsuario").ToString());
+				// emailDest must be a single address. Anything MailAddress cannot parse ends in
+				// the catch block.
+				mailMessage.To.Add(new MailAddress(emailDest, emailDest));
+				mailMessage.Subject = assunto;
+				mailMessage.Body = msg;
+				mailMessage.IsBodyHtml = false;
+				mailMessage.Priority = MailPriority.Normal;
+				// A null or empty path sends no attachment.
+				if (pathFile != string.Empty && pathFile != null)
+				{
+					Attachment attachment = new Attachment(pathFile);
+					mailMessage.Attachments.Add(attachment);
+				}
+				smtpClient.Send(mailMessage);
+				result = true;
+			}
+			catch (Exception ex)
+			{
+				ProjectData.SetProjectError(ex);
+				Exception e = ex;
+				// The message box blocks until it is closed.
+				Interaction.MsgBox(e.Message);
+				result = false;
+				ProjectData.ClearProjectError();
+			}
+			finally
+			{
+				// The key must exist. A null key makes this Close throw from the finally block
+				// after the catch has run.
+				registryKey.Close();
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// COM clients create the class by ProgId through this public parameterless constructor.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public util()
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		[ComVisible(false)]
+		private static void Xsd_erros(object sender, ValidationEventArgs args)
+		{
+			// Any validation event, warnings included, makes the result false.
+			ret = false;
+			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
+			// Each error appends one entry to catchXmlError.txt in the download folder, or in the
+			// startup folder when that value is empty.
+			string path = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : Conversions.ToString(registryKey.GetValue("CaminhoTrabDownload"))) + "\\catchXmlError.txt";
+			// The log is appended as ASCII. Accents are removed first because the ASCII encoder
+			// turns other characters into '?'.
+			StreamWriter streamWriter = new StreamWriter(path, append: true, Encoding.ASCII);
+			try
+			{
+				// The first argument acts as a composite format string for the three values after
+				// it, so a '{' or '}' in the error text makes WriteLine throw FormatException.
+				streamWriter.WriteLine(TirarAcentos("Erro Xml:\r\n" + args.Exception.Message + "\r\nErro na Linha: " + args.Exception.LinePosition + " da Coluna: " + args.Exception.LineNumber), "Erro de OpenSumit no XML:", MsgBoxStyle.OkOnly, MsgBoxStyle.Exclamation);
+			}
+			finally
+			{
+				streamWriter.Close();
+				registryKey.Close();
+			}
+		}
+
+		/// <summary>
+		/// Builds the result one character at a time: each listed character becomes the plain
+		/// letter shown, and every other character is copied unchanged. A null text throws on
+		/// Length.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static string TirarAcentos(string texto)
+		{
+			string text = "";
+			int num = 0;
+			int length = texto.Length;
+			while (num < length)
+			{
+				if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "A";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "A";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "A";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "A";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "A";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "E";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "E";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "E";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "E";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "I";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "I";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "I";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "I";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "O";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "O";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "O";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "O";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "O";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "U";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "U";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "U";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "U";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "Y";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "C";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "a";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "a";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "a";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "a";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "a";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "e";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "e";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "e";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "e";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "i";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "i";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "i";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "i";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "o";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "o";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "o";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "o";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "o";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "u";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "u";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "u";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "u";
+				}
+				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				{
+					text += "c";
+				}
+				else
+				{
+					text += texto[num];
+				}
+				num++;
+			}
+			return text;
+		}
+	}
+}
