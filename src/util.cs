@@ -837,7 +837,6 @@ namespace x509cert
 			// share one flag.
 			ret = true;
 			XmlValidatingReader xmlValidatingReader = new XmlValidatingReader(new XmlTextReader(new StreamReader(pathXML)));
-			xmlValidatingReader.XmlResolver = null;
 			XmlSchemaCollection xmlSchemaCollection = new XmlSchemaCollection();
 			// The schema is registered for the NFe namespace only.
 			xmlSchemaCollection.Add("http://www.portalfiscal.inf.br/nfe", pathSchema);
@@ -1011,7 +1010,7 @@ namespace x509cert
 			{
 				// The first argument acts as a composite format string for the three values after
 				// it, so a '{' or '}' in the error text makes WriteLine throw FormatException.
-				streamWriter.WriteLine(TirarAcentos("Erro Xml:\r\n" + args.Exception.Message + "\r\nErro na Linha: " + args.Exception.LinePosition + " da Coluna: " + args.Exception.LineNumber), "Erro de OpenSumit no XML:", MsgBoxStyle.OkOnly, MsgBoxStyle.Exclamation);
+				streamWriter.WriteLine(TirarAcentos("Erro Xml:\r\n" + args.Exception.Message + "\r\nErro na Linha: " + args.Exception.LineNumber + " da Coluna: " + args.Exception.LinePosition), "Erro de OpenSumit no XML:", MsgBoxStyle.OkOnly, MsgBoxStyle.Exclamation);
 			}
 			finally
 			{
@@ -1033,191 +1032,191 @@ namespace x509cert
 			int length = texto.Length;
 			while (num < length)
 			{
-				if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				if (Operators.CompareString(texto[num].ToString(), "Á", TextCompare: false) == 0)
 				{
 					text += "A";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "À", TextCompare: false) == 0)
 				{
 					text += "A";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Â", TextCompare: false) == 0)
 				{
 					text += "A";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ã", TextCompare: false) == 0)
 				{
 					text += "A";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ä", TextCompare: false) == 0)
 				{
 					text += "A";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "É", TextCompare: false) == 0)
 				{
 					text += "E";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "È", TextCompare: false) == 0)
 				{
 					text += "E";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ê", TextCompare: false) == 0)
 				{
 					text += "E";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ë", TextCompare: false) == 0)
 				{
 					text += "E";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Í", TextCompare: false) == 0)
 				{
 					text += "I";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ì", TextCompare: false) == 0)
 				{
 					text += "I";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Î", TextCompare: false) == 0)
 				{
 					text += "I";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ï", TextCompare: false) == 0)
 				{
 					text += "I";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ó", TextCompare: false) == 0)
 				{
 					text += "O";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ò", TextCompare: false) == 0)
 				{
 					text += "O";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ô", TextCompare: false) == 0)
 				{
 					text += "O";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Õ", TextCompare: false) == 0)
 				{
 					text += "O";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ö", TextCompare: false) == 0)
 				{
 					text += "O";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ú", TextCompare: false) == 0)
 				{
 					text += "U";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ù", TextCompare: false) == 0)
 				{
 					text += "U";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Û", TextCompare: false) == 0)
 				{
 					text += "U";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ü", TextCompare: false) == 0)
 				{
 					text += "U";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ý", TextCompare: false) == 0)
 				{
 					text += "Y";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "Ç", TextCompare: false) == 0)
 				{
 					text += "C";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "á", TextCompare: false) == 0)
 				{
 					text += "a";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "à", TextCompare: false) == 0)
 				{
 					text += "a";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "â", TextCompare: false) == 0)
 				{
 					text += "a";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ã", TextCompare: false) == 0)
 				{
 					text += "a";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ä", TextCompare: false) == 0)
 				{
 					text += "a";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "é", TextCompare: false) == 0)
 				{
 					text += "e";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "è", TextCompare: false) == 0)
 				{
 					text += "e";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ê", TextCompare: false) == 0)
 				{
 					text += "e";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ë", TextCompare: false) == 0)
 				{
 					text += "e";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "í", TextCompare: false) == 0)
 				{
 					text += "i";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ì", TextCompare: false) == 0)
 				{
 					text += "i";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "î", TextCompare: false) == 0)
 				{
 					text += "i";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ï", TextCompare: false) == 0)
 				{
 					text += "i";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ó", TextCompare: false) == 0)
 				{
 					text += "o";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ò", TextCompare: false) == 0)
 				{
 					text += "o";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ô", TextCompare: false) == 0)
 				{
 					text += "o";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "õ", TextCompare: false) == 0)
 				{
 					text += "o";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ö", TextCompare: false) == 0)
 				{
 					text += "o";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ú", TextCompare: false) == 0)
 				{
 					text += "u";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ù", TextCompare: false) == 0)
 				{
 					text += "u";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "û", TextCompare: false) == 0)
 				{
 					text += "u";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ü", TextCompare: false) == 0)
 				{
 					text += "u";
 				}
-				else if (Operators.CompareString(texto[num].ToString(), "", TextCompare: false) == 0)
+				else if (Operators.CompareString(texto[num].ToString(), "ç", TextCompare: false) == 0)
 				{
 					text += "c";
 				}
