@@ -76,7 +76,7 @@ namespace x509cert.Tests
 
             Assert.Equal("Arquivo não existe: " + pasta + "\\falta.xml", new util().AssinarXML(pasta + "\\falta.xml", Ambiente.Serie, "infNFe"));
             Assert.Contains("infNFe", new util().AssinarXML(pasta + "\\canc.xml", Ambiente.Serie, "infNFe"));
-            Assert.NotEqual(0, new AssinaturaDigital().Assinar("<cancNFe><infCanc Id=\"ID1\"/></cancNFe>", "infCanc", null));
+            Assert.Contains("Certificado", new util().AssinarXML(pasta + "\\canc.xml", "undefined", "infCanc"));
             Assert.Equal(new[] { Path.Combine(pasta, "canc.xml") }, Directory.GetFiles(pasta));
         }
 
