@@ -904,10 +904,10 @@ namespace x509cert
 					StreamReader streamReader = new StreamReader(text2);
 					while (!streamReader.EndOfStream)
 					{
-						// Every line of the invoice file loses its first 38 characters before it
-						// is appended. A line shorter than 38 characters makes Remove throw
-						// ArgumentOutOfRangeException.
-						stringBuilder.Append(streamReader.ReadLine().Remove(0, 38));
+						// The XML declaration that opens the invoice file is dropped; every other
+						// line is appended as it is.
+						string text4 = streamReader.ReadLine();
+						stringBuilder.Append(text4.StartsWith("<?xml ") ? text4.Remove(0, text4.IndexOf("?>") + 2) : text4);
 					}
 					streamReader.Close();
 					// Only a closing infProt tag is written here, so the InfProtNode registry

@@ -85,7 +85,7 @@ namespace x509cert.Tests
         {
             string chave = "35121111111111111111550010000000011000000019";
             File.WriteAllText(Path.Combine(Ambiente.Trab, "Leitura", "35-" + chave + "-nfe.xml"),
-                "<?xml version=\"1.0\" encoding=\"UTF-8\"?><NFe xmlns=\"" + Ns + "\"><infNFe Id=\"NFe" + chave + "\"/></NFe>\n");
+                "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<NFe xmlns=\"" + Ns + "\">\n  <infNFe Id=\"NFe" + chave + "\"/>\n</NFe>\n");
             File.WriteAllText(Path.Combine(Ambiente.Trab, "77-protNFe.xml"),
                 "<retConsReciNFe xmlns=\"" + Ns + "\"><tpAmb>2</tpAmb><verAplic>1</verAplic><nRec>77</nRec><cStat>104</cStat>" +
                 "<xMotivo>Lote processado</xMotivo><cUF>35</cUF>" + Protocolo("35000000000000000000000000000000000000000000", "1") +
