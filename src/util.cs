@@ -725,11 +725,10 @@ namespace x509cert
 				// position 0 of the reply.
 				if (innerXml.IndexOf("E448: Lote com muitas NF-e.") > 0)
 				{
-					// The new name is the first 20 characters after the last backslash, so a file
-					// name shorter than 20 characters makes Substring throw. For
+					// The new name is at most the first 20 characters after the last backslash. For
 					// "...\12345678901234567890-lote.xml" the moved file becomes
 					// "12345678901234567890E448.xml".
-					string filename = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
+					string filename = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
 					string sourceFileName = pathLoteXML;
 					string destFileName = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename + "E448.xml";
 					// File.Move throws IOException when the destination already exists. By this
@@ -768,7 +767,7 @@ namespace x509cert
 				streamWriter2.Close();
 				if (text.IndexOf("E448: Lote com muitas NF-e.") > 0)
 				{
-					string filename2 = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
+					string filename2 = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
 					string sourceFileName2 = pathLoteXML;
 					string destFileName2 = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename2 + "E448.xml";
 					File.Move(sourceFileName2, destFileName2);
