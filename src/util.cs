@@ -842,11 +842,18 @@ namespace x509cert
 			xmlValidatingReader.Schemas.Add(xmlSchemaCollection);
 			xmlValidatingReader.ValidationEventHandler += Xsd_erros;
 			// Reading to the end drives validation. With a handler attached, schema errors call
-			// Xsd_erros instead of throwing, but malformed XML still throws XmlException.
-			while (xmlValidatingReader.Read())
+			// Xsd_erros instead of throwing, but malformed XML still throws XmlException, after
+			// the file is closed.
+			try
 			{
+				while (xmlValidatingReader.Read())
+				{
+				}
 			}
-			xmlValidatingReader.Close();
+			finally
+			{
+				xmlValidatingReader.Close();
+			}
 			return ret;
 		}
 
