@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -162,8 +163,7 @@ namespace x509cert
 			// Only a bare "<tag>" is stripped, so when the element has attributes its opening tag
 			// stays in the result. No match gives an empty string. Example:
 			// ExtrairTag("<r><cStat>104</cStat></r>", "cStat") returns "104".
-			string text = match.Value.Replace("<" + tag + ">", string.Empty).Replace("</" + tag + ">", string.Empty).Trim();
-			return text;
+			return match.Value.Replace("<" + tag + ">", string.Empty).Replace("</" + tag + ">", string.Empty).Trim();
 		}
 
 		/// <summary>
@@ -194,9 +194,8 @@ namespace x509cert
 				string text2;
 				NFeRetRecepcao2.NfeRetRecepcao2 nfeRetRecepcao = new NFeRetRecepcao2.NfeRetRecepcao2();
 				NFeRetRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRetRecepcao2.nfeCabecMsg();
-				NFeRetRecepcao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
 				// A UF that CodUFIBGE does not know is sent as cUF "0" without any check.
-				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
 				nfeRetRecepcao.Url = hostWS;
 				nfeRetRecepcao.nfeCabecMsgValue = nfeCabecMsg;
@@ -213,8 +212,7 @@ namespace x509cert
 					// one also shows the proxy password.
 					if (trace)
 					{
-						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text3, text4);
 					WebProxy webProxy = new WebProxy();
@@ -307,8 +305,7 @@ namespace x509cert
 			{
 				NFeInutilizacao2.NfeInutilizacao2 nfeInutilizacao = new NFeInutilizacao2.NfeInutilizacao2();
 				NFeInutilizacao2.nfeCabecMsg nfeCabecMsg = new NFeInutilizacao2.nfeCabecMsg();
-				NFeInutilizacao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
-				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
 				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
 				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
@@ -317,11 +314,9 @@ namespace x509cert
 				registryKey2.Close();
 				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
 				{
-					string empty;
 					if (trace)
 					{
-						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text2, text3);
 					WebProxy webProxy = new WebProxy();
@@ -358,7 +353,7 @@ namespace x509cert
 				}
 				innerXml = ExtrairTag(innerXml, "cStat");
 				// Only cStat is returned, or the whole reply text when cStat is not found.
-				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
@@ -416,11 +411,9 @@ namespace x509cert
 				registryKey2.Close();
 				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
 				{
-					string empty;
 					if (trace)
 					{
-						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text2, text3);
 					WebProxy webProxy = new WebProxy();
@@ -455,8 +448,8 @@ namespace x509cert
 				string text4 = ExtrairTag(innerXml, "xMotivo");
 				// The result is "cStat - xMotivo", or just cStat when there is no reason. cStat s
 				// with reason m gives "s - m".
-				innerXml = ExtrairTag(innerXml, "cStat") + ((!(text4 == string.Empty)) ? (" - " + text4) : string.Empty);
-				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+				innerXml = ExtrairTag(innerXml, "cStat") + ((text4 != string.Empty) ? (" - " + text4) : string.Empty);
+				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
@@ -486,7 +479,7 @@ namespace x509cert
 				nfeCancelamento2.Dispose();
 				registryKey.Close();
 				text5 = ExtrairTag(text, "xMotivo");
-				result = ExtrairTag(text, "cStat") + ((!(text5 == string.Empty)) ? (" - " + text5) : string.Empty);
+				result = ExtrairTag(text, "cStat") + ((text5 != string.Empty) ? (" - " + text5) : string.Empty);
 			}
 			return result;
 		}
@@ -501,8 +494,7 @@ namespace x509cert
 			{
 				NFeConsulta2.NfeConsulta2 nfeConsulta = new NFeConsulta2.NfeConsulta2();
 				NFeConsulta2.nfeCabecMsg nfeCabecMsg = new NFeConsulta2.nfeCabecMsg();
-				NFeConsulta2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
-				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
 				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
 				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
@@ -513,8 +505,7 @@ namespace x509cert
 				{
 					if (trace)
 					{
-						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text3, text4);
 					WebProxy webProxy = new WebProxy();
@@ -545,8 +536,8 @@ namespace x509cert
 				// The result is "cStat - <protNFe text> - xMotivo". If protNFe has attributes, its
 				// opening tag stays in the middle part. Only the other path saves the reply to
 				// disk.
-				innerXml = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(innerXml, "cStat"), " - "), ExtrairTag(innerXml, "protNFe"))).Trim().Replace("</retConsSitNFe>", string.Empty) + ((!(text6 == string.Empty)) ? (" - " + text6) : string.Empty);
-				text = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+				innerXml = (ExtrairTag(innerXml, "cStat") + " - " + ExtrairTag(innerXml, "protNFe")).Trim().Replace("</retConsSitNFe>", string.Empty) + ((text6 != string.Empty) ? (" - " + text6) : string.Empty);
+				text = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
@@ -572,7 +563,7 @@ namespace x509cert
 				streamWriter.Close();
 				string text6 = ExtrairTag(text, "xMotivo");
 				registryKey.Close();
-				text = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(text, "cStat"), " - "), ExtrairTag(text, "protNFe"))).Trim() + ((!(text6 == string.Empty)) ? (" - " + text6) : string.Empty);
+				text = (ExtrairTag(text, "cStat") + " - " + ExtrairTag(text, "protNFe")).Trim() + ((text6 != string.Empty) ? (" - " + text6) : string.Empty);
 			}
 			return text;
 		}
@@ -587,8 +578,7 @@ namespace x509cert
 			{
 				NFeStatusServico2.NfeStatusServico2 nfeStatusServico = new NFeStatusServico2.NfeStatusServico2();
 				NFeStatusServico2.nfeCabecMsg nfeCabecMsg = new NFeStatusServico2.nfeCabecMsg();
-				NFeStatusServico2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
-				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
 				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
 				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
@@ -599,8 +589,7 @@ namespace x509cert
 				{
 					if (trace)
 					{
-						string empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text2), "\r\nProxyUser: "), text3), "\r\nProxyUserPwd: ")) + text4;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text3, text4);
 					WebProxy webProxy = new WebProxy();
@@ -631,7 +620,7 @@ namespace x509cert
 				innerXml = ExtrairTag(innerXml, "cStat").Replace("<NfeStatusServicoNF2Result>", string.Empty);
 				registryKey.Close();
 				// Only cStat is returned, or the whole reply text when cStat is not found.
-				text = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+				text = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
@@ -667,8 +656,7 @@ namespace x509cert
 			{
 				NFeRecepcao2.NfeRecepcao2 nfeRecepcao = new NFeRecepcao2.NfeRecepcao2();
 				NFeRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRecepcao2.nfeCabecMsg();
-				NFeRecepcao2.nfeCabecMsg nfeCabecMsg2 = nfeCabecMsg;
-				nfeCabecMsg2.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
+				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
 				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
 				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
@@ -677,11 +665,9 @@ namespace x509cert
 				registryKey2.Close();
 				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
 				{
-					string empty;
 					if (trace)
 					{
-						empty = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject("ProxyServer: ", text), "\r\nProxyUser: "), text2), "\r\nProxyUserPwd: ")) + text3;
-						Interaction.MsgBox(empty, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
 					}
 					NetworkCredential credentials = new NetworkCredential(text2, text3);
 					WebProxy webProxy = new WebProxy();
@@ -729,15 +715,14 @@ namespace x509cert
 					// "...\12345678901234567890-lote.xml" the moved file becomes
 					// "12345678901234567890E448.xml".
 					string filename = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
-					string sourceFileName = pathLoteXML;
 					string destFileName = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename + "E448.xml";
 					// File.Move throws IOException when the destination already exists. By this
 					// point the reply file has already been written.
-					File.Move(sourceFileName, destFileName);
+					File.Move(pathLoteXML, destFileName);
 				}
 				registryKey.Close();
-				innerXml = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(ExtrairTag(innerXml, "cStat"), " - "), ExtrairTag(innerXml, "xMotivo"))).Replace("</retEnviNFe>", string.Empty);
-				result = ((!(innerXml == string.Empty)) ? innerXml : xmlNode.InnerText);
+				innerXml = (ExtrairTag(innerXml, "cStat") + " - " + ExtrairTag(innerXml, "xMotivo")).Replace("</retEnviNFe>", string.Empty);
+				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
@@ -768,9 +753,8 @@ namespace x509cert
 				if (text.IndexOf("E448: Lote com muitas NF-e.") > 0)
 				{
 					string filename2 = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
-					string sourceFileName2 = pathLoteXML;
 					string destFileName2 = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename2 + "E448.xml";
-					File.Move(sourceFileName2, destFileName2);
+					File.Move(pathLoteXML, destFileName2);
 				}
 				registryKey.Close();
 				result = ExtrairTag(text, "cStat") + " - " + ExtrairTag(text, "xMotivo");
@@ -793,10 +777,9 @@ namespace x509cert
 				string text2 = streamReader.ReadToEnd();
 				streamReader.Close();
 				AssinaturaDigital assinaturaDigital = new AssinaturaDigital();
-				System.Security.Cryptography.X509Certificates.X509Certificate2 x509Certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2();
 				Certificado certificado = new Certificado();
 				// A serial number of "undefined" is treated as empty.
-				x509Certificate = certificado.BuscaNroSerie((noSerieCert == "undefined") ? string.Empty : noSerieCert);
+				X509Certificate2 x509Certificate = certificado.BuscaNroSerie((noSerieCert == "undefined") ? string.Empty : noSerieCert);
 				if (assinaturaDigital.Assinar(text2, tagUri, x509Certificate) == 0)
 				{
 					// For "C:\lotes\123.xml", text3 is "C:\lotes\" and num is "123", giving
@@ -876,10 +859,9 @@ namespace x509cert
 			else
 			{
 				string text2 = string.Empty;
-				string[] array = fileSystemEntries;
 				// Only the last entry GetFileSystemEntries returns is kept. That order is not
 				// guaranteed, so with several matching files the chosen one can vary.
-				foreach (string text3 in array)
+				foreach (string text3 in fileSystemEntries)
 				{
 					text2 = text3;
 				}
@@ -906,7 +888,7 @@ namespace x509cert
 					stringBuilder.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">");
 					// The SignatureNode registry value is inserted exactly as stored, with no
 					// escaping.
-					stringBuilder.Append("<NFe xmlns=\"http://www.portalfiscal.inf.br/nfe\">" + Conversions.ToString(registryKey.GetValue("SignatureNode")) + "</NFe>");
+					stringBuilder.Append("<NFe xmlns=\"http://www.portalfiscal.inf.br/nfe\">" + registryKey.GetValue("SignatureNode") + "</NFe>");
 					StreamReader streamReader = new StreamReader(text2);
 					while (!streamReader.EndOfStream)
 					{
@@ -919,7 +901,7 @@ namespace x509cert
 					// Only a closing infProt tag is written here, so the InfProtNode registry
 					// value must hold the opening infProt tag and its content for the output to be
 					// well-formed.
-					stringBuilder.Append("<protNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">" + Conversions.ToString(registryKey.GetValue("InfProtNode")) + "</infProt>");
+					stringBuilder.Append("<protNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">" + registryKey.GetValue("InfProtNode") + "</infProt>");
 					stringBuilder.Append(xmlNode.InnerXml);
 					stringBuilder.Append("</protNFe>");
 					stringBuilder.Append("</nfeProc>");
@@ -975,12 +957,9 @@ namespace x509cert
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception e = ex;
 				// The message box blocks until it is closed.
-				Interaction.MsgBox(e.Message);
+				Interaction.MsgBox(ex.Message);
 				result = false;
-				ProjectData.ClearProjectError();
 			}
 			finally
 			{
@@ -1008,7 +987,7 @@ namespace x509cert
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
 			// Each error appends one entry to catchXmlError.txt in the download folder, or in the
 			// startup folder when that value is empty.
-			string path = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : Conversions.ToString(registryKey.GetValue("CaminhoTrabDownload"))) + "\\catchXmlError.txt";
+			string path = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\catchXmlError.txt";
 			// The log is appended as ASCII. Accents are removed first because the ASCII encoder
 			// turns other characters into '?'.
 			StreamWriter streamWriter = new StreamWriter(path, append: true, Encoding.ASCII);
