@@ -185,13 +185,12 @@ namespace x509cert
 			// The general key and each value read from it must exist, or ToString on null throws.
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
 			Certificado certificado = new Certificado();
-			string text;
+			string result;
 			// A URL that contains ".asmx" after position 0 selects the typed SOAP client, with a
 			// header object and the version taken from VersaoXML. Any other URL uses the
 			// string-based client, with version 2.00 fixed in both header and body.
 			if (hostWS.IndexOf(".asmx") > 0)
 			{
-				string text2;
 				NFeRetRecepcao2.NfeRetRecepcao2 nfeRetRecepcao = new NFeRetRecepcao2.NfeRetRecepcao2();
 				NFeRetRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRetRecepcao2.nfeCabecMsg();
 				// A UF that CodUFIBGE does not know is sent as cUF "0" without any check.
@@ -201,22 +200,22 @@ namespace x509cert
 				nfeRetRecepcao.nfeCabecMsgValue = nfeCabecMsg;
 				// The proxy key and all four of its values must exist. A null key or value makes
 				// the ToString calls throw.
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text3 = registryKey2.GetValue("ProxyUser").ToString();
-				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					// With trace on, each MsgBox blocks the call until the user closes it. This
 					// one also shows the proxy password.
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text2);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeRetRecepcao.Proxy = webProxy;
@@ -224,15 +223,15 @@ namespace x509cert
 				nfeRetRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				// The request is built by string concatenation, so tbAmb and nRec must not contain
 				// markup, or LoadXml fails or produces a different document.
-				string text5 = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
+				string dadosMsg = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.LoadXml(text5);
+				xmlDocument.LoadXml(dadosMsg);
 				if (trace)
 				{
 					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
 				}
 				XmlNode xmlNode = nfeRetRecepcao.nfeRetRecepcao2(xmlDocument.DocumentElement);
-				text2 = xmlNode.InnerXml;
+				string retorno = xmlNode.InnerXml;
 				nfeRetRecepcao.Dispose();
 				if (trace)
 				{
@@ -241,58 +240,58 @@ namespace x509cert
 				// The file is named after cStat, e.g. "104NfeRetRecepcao.xml". An earlier reply
 				// with the same cStat is overwritten, and an empty cStat gives plain
 				// "NfeRetRecepcao.xml". An empty CaminhoRetornoNFe means the startup folder.
-				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text2, "cStat").Replace("AnomesdiaHorario", string.Empty)) + "NfeRetRecepcao.xml");
-				streamWriter.WriteLine("<NfeRetRecepcao versao=\"" + nfeCabecMsg.versaoDados + "\">" + text2 + "</NfeRetRecepcao>");
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(retorno, "cStat").Replace("AnomesdiaHorario", string.Empty)) + "NfeRetRecepcao.xml");
+				streamWriter.WriteLine("<NfeRetRecepcao versao=\"" + nfeCabecMsg.versaoDados + "\">" + retorno + "</NfeRetRecepcao>");
 				streamWriter.Close();
-				string text7 = string.Empty;
+				string resumo = string.Empty;
 				// Each pass records the current cStat, cuts everything up to and including the
 				// next "</protNFe>" (10 characters, hence the +10), then records the xMotivo found
 				// in the text that remains. The loop ends when "<protNFe" is gone or sits at
 				// position 0.
-				while (text2.IndexOf("<protNFe") > 0)
+				while (retorno.IndexOf("<protNFe") > 0)
 				{
-					text7 = text7 + ExtrairTag(text2, "cStat") + " - ";
-					text2 = text2.Substring(text2.IndexOf("</protNFe>") + 10, text2.Length - (text2.IndexOf("</protNFe>") + 10));
-					text7 = text7 + ExtrairTag(text2, "xMotivo") + "\r\n";
+					resumo = resumo + ExtrairTag(retorno, "cStat") + " - ";
+					retorno = retorno.Substring(retorno.IndexOf("</protNFe>") + 10, retorno.Length - (retorno.IndexOf("</protNFe>") + 10));
+					resumo = resumo + ExtrairTag(retorno, "xMotivo") + "\r\n";
 				}
 				// Closing tags left in the summary after the last cut are removed here.
-				text7 = text7.Replace("</retConsReciNFe>", string.Empty).Replace("</Envelope>", string.Empty);
+				resumo = resumo.Replace("</retConsReciNFe>", string.Empty).Replace("</Envelope>", string.Empty);
 				registryKey.Close();
 				// An empty summary falls back to the whole text content of the reply.
-				text = ((text7 == string.Empty) ? xmlNode.InnerText : text7);
+				result = ((resumo == string.Empty) ? xmlNode.InnerText : resumo);
 			}
 			else
 			{
-				sefazNfeRetRecepcao.NfeRetRecepcao nfeRetRecepcao2 = new sefazNfeRetRecepcao.NfeRetRecepcao();
-				nfeRetRecepcao2.Url = hostWS;
-				nfeRetRecepcao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
-				string text8 = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
-				string text5 = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
+				sefazNfeRetRecepcao.NfeRetRecepcao nfeRetRecepcao = new sefazNfeRetRecepcao.NfeRetRecepcao();
+				nfeRetRecepcao.Url = hostWS;
+				nfeRetRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
+				string dadosMsg = "<consReciNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> " + "<tpAmb>" + tbAmb + "</tpAmb>" + "<nRec>" + nRec + "</nRec>" + "</consReciNFe>";
 				if (trace)
 				{
-					Interaction.MsgBox("cabecMsg: " + text8 + "\r\nDados: " + text5);
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
 				}
-				string text2 = nfeRetRecepcao2.nfeRetRecepcao(text8, text5);
-				nfeRetRecepcao2.Dispose();
+				string retorno = nfeRetRecepcao.nfeRetRecepcao(cabecMsg, dadosMsg);
+				nfeRetRecepcao.Dispose();
 				if (trace)
 				{
-					Interaction.MsgBox(text2);
+					Interaction.MsgBox(retorno);
 				}
-				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text2, "cStat")) + "NfeRetRecepcao.xml");
-				streamWriter2.WriteLine(text2);
-				streamWriter2.Close();
-				string text7 = string.Empty;
-				while (text2.IndexOf("<protNFe") > 0)
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(retorno, "cStat")) + "NfeRetRecepcao.xml");
+				streamWriter.WriteLine(retorno);
+				streamWriter.Close();
+				string resumo = string.Empty;
+				while (retorno.IndexOf("<protNFe") > 0)
 				{
-					text7 = text7 + ExtrairTag(text2, "cStat") + " - ";
-					text2 = text2.Substring(text2.IndexOf("</protNFe>") + 10, text2.Length - (text2.IndexOf("</protNFe>") + 10));
-					text7 = text7 + ExtrairTag(text2, "xMotivo") + "\r\n";
+					resumo = resumo + ExtrairTag(retorno, "cStat") + " - ";
+					retorno = retorno.Substring(retorno.IndexOf("</protNFe>") + 10, retorno.Length - (retorno.IndexOf("</protNFe>") + 10));
+					resumo = resumo + ExtrairTag(retorno, "xMotivo") + "\r\n";
 				}
 				registryKey.Close();
 				// This path returns the summary even when it is empty, with no fallback.
-				text = text7;
+				result = resumo;
 			}
-			return text;
+			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -307,20 +306,20 @@ namespace x509cert
 				NFeInutilizacao2.nfeCabecMsg nfeCabecMsg = new NFeInutilizacao2.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text2 = registryKey2.GetValue("ProxyUser").ToString();
-				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeInutilizacao.Proxy = webProxy;
@@ -357,35 +356,35 @@ namespace x509cert
 			}
 			else
 			{
-				sefazNfeInutilizacaoNF.NfeInutilizacao nfeInutilizacao2 = new sefazNfeInutilizacaoNF.NfeInutilizacao();
-				nfeInutilizacao2.Url = hostWS;
-				nfeInutilizacao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				sefazNfeInutilizacaoNF.NfeInutilizacao nfeInutilizacao = new sefazNfeInutilizacaoNF.NfeInutilizacao();
+				nfeInutilizacao.Url = hostWS;
+				nfeInutilizacao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
-				string text4 = string.Empty;
+				string dadosMsg = string.Empty;
 				StreamReader streamReader = new StreamReader(pathXML);
 				// Lines are joined with nothing between them, so every line break is lost and text
 				// that spans two lines gets no separating space.
 				while (streamReader.Peek() >= 0)
 				{
-					text4 += streamReader.ReadLine();
+					dadosMsg += streamReader.ReadLine();
 				}
 				streamReader.Close();
 				if (trace)
 				{
-					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + text4);
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
 				}
-				string text = nfeInutilizacao2.nfeInutilizacaoNF(cabecMsg, text4);
+				string retorno = nfeInutilizacao.nfeInutilizacaoNF(cabecMsg, dadosMsg);
 				if (trace)
 				{
-					Interaction.MsgBox(text);
+					Interaction.MsgBox(retorno);
 				}
-				nfeInutilizacao2.Dispose();
-				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoInutilizacao").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoInutilizacao").ToString()) + "\\inut" + NomeArquivo(ExtrairTag(text4, "ano") + ExtrairTag(text4, "CNPJ") + ExtrairTag(text4, "mod") + ExtrairTag(text4, "serie") + ExtrairTag(text4, "nNFIni") + ExtrairTag(text4, "nNFFin")) + ".xml");
-				streamWriter2.WriteLine(text);
-				streamWriter2.Close();
+				nfeInutilizacao.Dispose();
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoInutilizacao").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoInutilizacao").ToString()) + "\\inut" + NomeArquivo(ExtrairTag(dadosMsg, "ano") + ExtrairTag(dadosMsg, "CNPJ") + ExtrairTag(dadosMsg, "mod") + ExtrairTag(dadosMsg, "serie") + ExtrairTag(dadosMsg, "nNFIni") + ExtrairTag(dadosMsg, "nNFFin")) + ".xml");
+				streamWriter.WriteLine(retorno);
+				streamWriter.Close();
 				registryKey.Close();
 				// This path returns only cStat, with no fallback, so the result can be empty.
-				result = ExtrairTag(text, "cStat");
+				result = ExtrairTag(retorno, "cStat");
 			}
 			return result;
 		}
@@ -404,20 +403,20 @@ namespace x509cert
 					cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString(),
 					versaoDados = registryKey.GetValue("VersaoXML").ToString()
 				};
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text2 = registryKey2.GetValue("ProxyUser").ToString();
-				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeCancelamento.Proxy = webProxy;
@@ -445,41 +444,41 @@ namespace x509cert
 				streamWriter.Close();
 				nfeCancelamento.Dispose();
 				registryKey.Close();
-				string text4 = ExtrairTag(innerXml, "xMotivo");
+				string xMotivo = ExtrairTag(innerXml, "xMotivo");
 				// The result is "cStat - xMotivo", or just cStat when there is no reason. cStat s
 				// with reason m gives "s - m".
-				innerXml = ExtrairTag(innerXml, "cStat") + ((text4 != string.Empty) ? (" - " + text4) : string.Empty);
+				innerXml = ExtrairTag(innerXml, "cStat") + ((xMotivo != string.Empty) ? (" - " + xMotivo) : string.Empty);
 				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
-				sefazNfeCancelamento.NfeCancelamento nfeCancelamento2 = new sefazNfeCancelamento.NfeCancelamento();
-				nfeCancelamento2.Url = hostWS;
-				nfeCancelamento2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				sefazNfeCancelamento.NfeCancelamento nfeCancelamento = new sefazNfeCancelamento.NfeCancelamento();
+				nfeCancelamento.Url = hostWS;
+				nfeCancelamento.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
-				string text5 = string.Empty;
+				string dadosMsg = string.Empty;
 				StreamReader streamReader = new StreamReader(pathXML);
 				while (streamReader.Peek() >= 0)
 				{
-					text5 += streamReader.ReadLine();
+					dadosMsg += streamReader.ReadLine();
 				}
 				streamReader.Close();
 				if (trace)
 				{
-					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + text5);
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
 				}
-				string text = nfeCancelamento2.nfeCancelamentoNF(cabecMsg, text5);
+				string retorno = nfeCancelamento.nfeCancelamentoNF(cabecMsg, dadosMsg);
 				if (trace)
 				{
-					Interaction.MsgBox(text);
+					Interaction.MsgBox(retorno);
 				}
-				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text5, "chNFe")) + "CancNfe.xml");
-				streamWriter2.WriteLine(text);
-				streamWriter2.Close();
-				nfeCancelamento2.Dispose();
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(dadosMsg, "chNFe")) + "CancNfe.xml");
+				streamWriter.WriteLine(retorno);
+				streamWriter.Close();
+				nfeCancelamento.Dispose();
 				registryKey.Close();
-				text5 = ExtrairTag(text, "xMotivo");
-				result = ExtrairTag(text, "cStat") + ((text5 != string.Empty) ? (" - " + text5) : string.Empty);
+				string xMotivo = ExtrairTag(retorno, "xMotivo");
+				result = ExtrairTag(retorno, "cStat") + ((xMotivo != string.Empty) ? (" - " + xMotivo) : string.Empty);
 			}
 			return result;
 		}
@@ -489,27 +488,27 @@ namespace x509cert
 		{
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
 			Certificado certificado = new Certificado();
-			string text;
+			string result;
 			if (hostWS.IndexOf(".asmx") > 0)
 			{
 				NFeConsulta2.NfeConsulta2 nfeConsulta = new NFeConsulta2.NfeConsulta2();
 				NFeConsulta2.nfeCabecMsg nfeCabecMsg = new NFeConsulta2.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text3 = registryKey2.GetValue("ProxyUser").ToString();
-				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text2);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeConsulta.Proxy = webProxy;
@@ -517,9 +516,9 @@ namespace x509cert
 				nfeConsulta.Url = hostWS;
 				nfeConsulta.nfeCabecMsgValue = nfeCabecMsg;
 				nfeConsulta.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
-				string text5 = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<chNFe>" + chNFe + "</chNFe>" + "</consSitNFe>";
+				string dadosMsg = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<chNFe>" + chNFe + "</chNFe>" + "</consSitNFe>";
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.LoadXml(text5);
+				xmlDocument.LoadXml(dadosMsg);
 				if (trace)
 				{
 					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
@@ -532,40 +531,40 @@ namespace x509cert
 				nfeConsulta.Dispose();
 				registryKey.Close();
 				string innerXml = xmlNode.InnerXml;
-				string text6 = ExtrairTag(innerXml, "xMotivo");
+				string xMotivo = ExtrairTag(innerXml, "xMotivo");
 				// The result is "cStat - <protNFe text> - xMotivo". If protNFe has attributes, its
 				// opening tag stays in the middle part. Only the other path saves the reply to
 				// disk.
-				innerXml = (ExtrairTag(innerXml, "cStat") + " - " + ExtrairTag(innerXml, "protNFe")).Trim().Replace("</retConsSitNFe>", string.Empty) + ((text6 != string.Empty) ? (" - " + text6) : string.Empty);
-				text = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
+				innerXml = (ExtrairTag(innerXml, "cStat") + " - " + ExtrairTag(innerXml, "protNFe")).Trim().Replace("</retConsSitNFe>", string.Empty) + ((xMotivo != string.Empty) ? (" - " + xMotivo) : string.Empty);
+				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
-				sefazNfeConsulta.NfeConsulta nfeConsulta2 = new sefazNfeConsulta.NfeConsulta();
-				nfeConsulta2.Url = hostWS;
-				nfeConsulta2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				sefazNfeConsulta.NfeConsulta nfeConsulta = new sefazNfeConsulta.NfeConsulta();
+				nfeConsulta.Url = hostWS;
+				nfeConsulta.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
 				string dadosMsg = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> <tpAmb>" + tpAmb + "</tpAmb><chNFe>" + chNFe + "</chNFe></consSitNFe>";
 				if (trace)
 				{
 					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
 				}
-				text = nfeConsulta2.nfeConsultaNF(cabecMsg, dadosMsg);
-				nfeConsulta2.Dispose();
+				result = nfeConsulta.nfeConsultaNF(cabecMsg, dadosMsg);
+				nfeConsulta.Dispose();
 				if (trace)
 				{
-					Interaction.MsgBox(text);
+					Interaction.MsgBox(result);
 				}
 				// The reply is saved as "<chNFe>Nfe.xml" and overwrites any earlier query for that
 				// key.
-				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text, "chNFe")) + "Nfe.xml");
-				streamWriter.WriteLine(text);
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(result, "chNFe")) + "Nfe.xml");
+				streamWriter.WriteLine(result);
 				streamWriter.Close();
-				string text6 = ExtrairTag(text, "xMotivo");
+				string xMotivo = ExtrairTag(result, "xMotivo");
 				registryKey.Close();
-				text = (ExtrairTag(text, "cStat") + " - " + ExtrairTag(text, "protNFe")).Trim() + ((text6 != string.Empty) ? (" - " + text6) : string.Empty);
+				result = (ExtrairTag(result, "cStat") + " - " + ExtrairTag(result, "protNFe")).Trim() + ((xMotivo != string.Empty) ? (" - " + xMotivo) : string.Empty);
 			}
-			return text;
+			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -573,27 +572,27 @@ namespace x509cert
 		{
 			Certificado certificado = new Certificado();
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
-			string text;
+			string result;
 			if (hostWS.IndexOf(".asmx") > 0)
 			{
 				NFeStatusServico2.NfeStatusServico2 nfeStatusServico = new NFeStatusServico2.NfeStatusServico2();
 				NFeStatusServico2.nfeCabecMsg nfeCabecMsg = new NFeStatusServico2.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				string text2 = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text3 = registryKey2.GetValue("ProxyUser").ToString();
-				string text4 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text2 != string.Empty && text3 != string.Empty && text4 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text2 + "\r\nProxyUser: " + text3 + "\r\nProxyUserPwd: " + text4, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text3, text4);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text2);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeStatusServico.Proxy = webProxy;
@@ -603,9 +602,9 @@ namespace x509cert
 				nfeStatusServico.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				// The body cUF comes from the parameter and the header cUF from the registry UF,
 				// so the two can differ.
-				string text5 = "<consStatServ xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<cUF>" + cUF + "</cUF>" + "</consStatServ>";
+				string dadosMsg = "<consStatServ xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + nfeCabecMsg.versaoDados + "\"> " + "<tpAmb>" + tpAmb + "</tpAmb>" + "<cUF>" + cUF + "</cUF>" + "</consStatServ>";
 				XmlDocument xmlDocument = new XmlDocument();
-				xmlDocument.LoadXml(text5);
+				xmlDocument.LoadXml(dadosMsg);
 				if (trace)
 				{
 					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
@@ -620,13 +619,13 @@ namespace x509cert
 				innerXml = ExtrairTag(innerXml, "cStat").Replace("<NfeStatusServicoNF2Result>", string.Empty);
 				registryKey.Close();
 				// Only cStat is returned, or the whole reply text when cStat is not found.
-				text = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
+				result = ((innerXml != string.Empty) ? innerXml : xmlNode.InnerText);
 			}
 			else
 			{
-				sefazNfeStatusServico.NfeStatusServico nfeStatusServico2 = new sefazNfeStatusServico.NfeStatusServico();
-				nfeStatusServico2.Url = hostWS;
-				nfeStatusServico2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				sefazNfeStatusServico.NfeStatusServico nfeStatusServico = new sefazNfeStatusServico.NfeStatusServico();
+				nfeStatusServico.Url = hostWS;
+				nfeStatusServico.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
 				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"><cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF><versaoDados>2.00</versaoDados></nfeCabecMsg>";
 				// Here both header and body take cUF from the registry UF.
 				string dadosMsg = "<consStatServ xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\"> <tpAmb>" + tpAmb + "</tpAmb>" + "<cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>" + "</consStatServ>";
@@ -634,16 +633,16 @@ namespace x509cert
 				{
 					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + dadosMsg);
 				}
-				text = nfeStatusServico2.nfeStatusServicoNF(cabecMsg, dadosMsg);
-				nfeStatusServico2.Dispose();
+				result = nfeStatusServico.nfeStatusServicoNF(cabecMsg, dadosMsg);
+				nfeStatusServico.Dispose();
 				registryKey.Close();
 				if (trace)
 				{
-					Interaction.MsgBox(text);
+					Interaction.MsgBox(result);
 				}
-				text = ExtrairTag(text, "cStat");
+				result = ExtrairTag(result, "cStat");
 			}
-			return text;
+			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -658,20 +657,20 @@ namespace x509cert
 				NFeRecepcao2.nfeCabecMsg nfeCabecMsg = new NFeRecepcao2.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(registryKey.GetValue("UF").ToString()).ToString();
 				nfeCabecMsg.versaoDados = registryKey.GetValue("VersaoXML").ToString();
-				RegistryKey registryKey2 = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
-				string text = "http://" + registryKey2.GetValue("ProxyServer").ToString() + ":" + registryKey2.GetValue("ProxyPort").ToString();
-				string text2 = registryKey2.GetValue("ProxyUser").ToString();
-				string text3 = registryKey2.GetValue("ProxyUserPwd").ToString();
-				registryKey2.Close();
-				if (text != string.Empty && text2 != string.Empty && text3 != string.Empty)
+				RegistryKey proxyKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoProxy");
+				string proxyServer = "http://" + proxyKey.GetValue("ProxyServer").ToString() + ":" + proxyKey.GetValue("ProxyPort").ToString();
+				string proxyUser = proxyKey.GetValue("ProxyUser").ToString();
+				string proxyUserPwd = proxyKey.GetValue("ProxyUserPwd").ToString();
+				proxyKey.Close();
+				if (proxyServer != string.Empty && proxyUser != string.Empty && proxyUserPwd != string.Empty)
 				{
 					if (trace)
 					{
-						Interaction.MsgBox("ProxyServer: " + text + "\r\nProxyUser: " + text2 + "\r\nProxyUserPwd: " + text3, MsgBoxStyle.Information);
+						Interaction.MsgBox("ProxyServer: " + proxyServer + "\r\nProxyUser: " + proxyUser + "\r\nProxyUserPwd: " + proxyUserPwd, MsgBoxStyle.Information);
 					}
-					NetworkCredential credentials = new NetworkCredential(text2, text3);
+					NetworkCredential credentials = new NetworkCredential(proxyUser, proxyUserPwd);
 					WebProxy webProxy = new WebProxy();
-					Uri address = new Uri(text);
+					Uri address = new Uri(proxyServer);
 					webProxy.Address = address;
 					webProxy.Credentials = credentials;
 					nfeRecepcao.Proxy = webProxy;
@@ -679,18 +678,18 @@ namespace x509cert
 				nfeRecepcao.Url = hostWS;
 				nfeRecepcao.nfeCabecMsgValue = nfeCabecMsg;
 				nfeRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
-				string text4 = string.Empty;
+				string lote = string.Empty;
 				StreamReader streamReader = new StreamReader(pathLoteXML);
 				while (streamReader.Peek() >= 0)
 				{
-					text4 += streamReader.ReadLine();
+					lote += streamReader.ReadLine();
 				}
 				streamReader.Close();
 				XmlDocument xmlDocument = new XmlDocument();
 				xmlDocument.XmlResolver = null;
 				// The batch file's lines were joined without separators, so the document is parsed
 				// without its line breaks.
-				xmlDocument.LoadXml(text4);
+				xmlDocument.LoadXml(lote);
 				if (trace)
 				{
 					Interaction.MsgBox(xmlDocument.DocumentElement.InnerXml);
@@ -726,38 +725,38 @@ namespace x509cert
 			}
 			else
 			{
-				sefazNfeRecepcao.NfeRecepcao nfeRecepcao2 = new sefazNfeRecepcao.NfeRecepcao();
-				nfeRecepcao2.Url = hostWS;
-				nfeRecepcao2.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
-				string text5 = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
-				string text4 = string.Empty;
-				StreamReader streamReader2 = new StreamReader(pathLoteXML);
-				while (streamReader2.Peek() >= 0)
+				sefazNfeRecepcao.NfeRecepcao nfeRecepcao = new sefazNfeRecepcao.NfeRecepcao();
+				nfeRecepcao.Url = hostWS;
+				nfeRecepcao.ClientCertificates.Add(certificado.BuscaNroSerie(noSerieCert));
+				string cabecMsg = "<nfeCabecMsg xmlns=\"http://www.portalfiscal.inf.br/nfe\">\r\n      <cUF>" + CodUFIBGE(registryKey.GetValue("UF").ToString()) + "</cUF>\r\n      <versaoDados>2.00</versaoDados>\r\n    </nfeCabecMsg>";
+				string lote = string.Empty;
+				StreamReader streamReader = new StreamReader(pathLoteXML);
+				while (streamReader.Peek() >= 0)
 				{
-					text4 += streamReader2.ReadLine();
+					lote += streamReader.ReadLine();
 				}
-				streamReader2.Close();
+				streamReader.Close();
 				if (trace)
 				{
-					Interaction.MsgBox("cabecMsg: " + text5 + "\r\nDados: " + text4);
+					Interaction.MsgBox("cabecMsg: " + cabecMsg + "\r\nDados: " + lote);
 				}
-				string text = nfeRecepcao2.nfeRecepcaoLote(text5, text4);
-				nfeRecepcao2.Dispose();
+				string retorno = nfeRecepcao.nfeRecepcaoLote(cabecMsg, lote);
+				nfeRecepcao.Dispose();
 				if (trace)
 				{
-					Interaction.MsgBox(text);
+					Interaction.MsgBox(retorno);
 				}
-				StreamWriter streamWriter2 = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(text, "cStat")) + "NfeRetRecepcao.xml");
-				streamWriter2.WriteLine(text);
-				streamWriter2.Close();
-				if (text.IndexOf("E448: Lote com muitas NF-e.") > 0)
+				StreamWriter streamWriter = new StreamWriter(((registryKey.GetValue("CaminhoRetornoNFe").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoRetornoNFe").ToString()) + "\\" + NomeArquivo(ExtrairTag(retorno, "cStat")) + "NfeRetRecepcao.xml");
+				streamWriter.WriteLine(retorno);
+				streamWriter.Close();
+				if (retorno.IndexOf("E448: Lote com muitas NF-e.") > 0)
 				{
-					string filename2 = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
-					string destFileName2 = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename2 + "E448.xml";
-					File.Move(pathLoteXML, destFileName2);
+					string filename = Strings.Left(pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1), 20);
+					string destFileName = ((registryKey.GetValue("CaminhoTrabDownload").ToString() == string.Empty) ? Application.StartupPath : registryKey.GetValue("CaminhoTrabDownload").ToString()) + "\\" + filename + "E448.xml";
+					File.Move(pathLoteXML, destFileName);
 				}
 				registryKey.Close();
-				result = ExtrairTag(text, "cStat") + " - " + ExtrairTag(text, "xMotivo");
+				result = ExtrairTag(retorno, "cStat") + " - " + ExtrairTag(retorno, "xMotivo");
 			}
 			return result;
 		}
@@ -765,51 +764,51 @@ namespace x509cert
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string AssinarXML(string pathArquivo, string noSerieCert, string tagUri)
 		{
-			string text;
+			string result;
 			// A missing file produces a message instead of an exception.
 			if (!File.Exists(pathArquivo))
 			{
-				text = "Arquivo não existe: " + pathArquivo;
+				result = "Arquivo não existe: " + pathArquivo;
 			}
 			else
 			{
 				StreamReader streamReader = File.OpenText(pathArquivo);
-				string text2 = streamReader.ReadToEnd();
+				string xml = streamReader.ReadToEnd();
 				streamReader.Close();
 				AssinaturaDigital assinaturaDigital = new AssinaturaDigital();
 				Certificado certificado = new Certificado();
 				// A serial number of "undefined" is treated as empty.
 				X509Certificate2 x509Certificate = certificado.BuscaNroSerie((noSerieCert == "undefined") ? string.Empty : noSerieCert);
-				if (assinaturaDigital.Assinar(text2, tagUri, x509Certificate) == 0)
+				if (assinaturaDigital.Assinar(xml, tagUri, x509Certificate) == 0)
 				{
-					// For "C:\lotes\123.xml", text3 is "C:\lotes\" and num is "123", giving
-					// "C:\lotes\\S123.xml". The doubled backslash comes from text3 already ending
-					// in one. num assumes a four-character extension such as ".xml".
-					string text3 = pathArquivo.Substring(0, pathArquivo.LastIndexOf("\\") + 1).Trim();
-					string num = pathArquivo.Substring(pathArquivo.LastIndexOf("\\") + 1, pathArquivo.Length - 4 - (pathArquivo.LastIndexOf("\\") + 1)).Trim();
+					// For "C:\lotes\123.xml", pasta is "C:\lotes\" and nome is "123", giving
+					// "C:\lotes\\S123.xml". The doubled backslash comes from pasta already ending
+					// in one. nome assumes a four-character extension such as ".xml".
+					string pasta = pathArquivo.Substring(0, pathArquivo.LastIndexOf("\\") + 1).Trim();
+					string nome = pathArquivo.Substring(pathArquivo.LastIndexOf("\\") + 1, pathArquivo.Length - 4 - (pathArquivo.LastIndexOf("\\") + 1)).Trim();
 					// Earlier outputs are deleted first because File.Move throws when its
 					// destination exists.
-					if (File.Exists(text3 + "\\S" + num + ".xml"))
+					if (File.Exists(pasta + "\\S" + nome + ".xml"))
 					{
-						File.Delete(text3 + "\\S" + num + ".xml");
+						File.Delete(pasta + "\\S" + nome + ".xml");
 					}
-					StreamWriter streamWriter = File.CreateText(text3 + "\\S" + num + ".xml");
+					StreamWriter streamWriter = File.CreateText(pasta + "\\S" + nome + ".xml");
 					streamWriter.Write(assinaturaDigital.XMLStringAssinado);
 					streamWriter.Close();
 					streamWriter.Dispose();
-					if (File.Exists(text3 + "\\S" + num + ".xml.xml"))
+					if (File.Exists(pasta + "\\S" + nome + ".xml.xml"))
 					{
-						File.Delete(text3 + "\\S" + num + ".xml.xml");
+						File.Delete(pasta + "\\S" + nome + ".xml.xml");
 					}
 					// The unsigned source is renamed to "S<name>.xml.xml" and kept beside the
 					// signed file, so signing the same path a second time finds no file.
-					File.Move(pathArquivo, text3 + "\\S" + num + ".xml.xml");
+					File.Move(pathArquivo, pasta + "\\S" + nome + ".xml.xml");
 				}
 				// The signer's message is returned whether signing succeeded or not. A non-zero
 				// result from Assinar leaves every file untouched.
-				text = assinaturaDigital.mensagemResultado;
+				result = assinaturaDigital.mensagemResultado;
 			}
-			return text;
+			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -846,30 +845,30 @@ namespace x509cert
 			RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("Software\\Ralvator\\NFe\\ConfiguracaoGeral", writable: true);
 			// CaminhoTrabDownload is used as stored, with no fallback to the startup folder. A
 			// missing value makes ToString throw.
-			string str = registryKey.GetValue("CaminhoTrabDownload").ToString() + "\\";
+			string pasta = registryKey.GetValue("CaminhoTrabDownload").ToString() + "\\";
 			// This matches names that have the access key between two hyphens, as in
 			// "a-<chNFe>-b.xml". The "Leitura" subfolder must exist, or GetFileSystemEntries
 			// throws.
-			string[] fileSystemEntries = Directory.GetFileSystemEntries(str + "Leitura\\", "*-" + chNFe + "-*.xml");
-			string text = string.Empty;
+			string[] fileSystemEntries = Directory.GetFileSystemEntries(pasta + "Leitura\\", "*-" + chNFe + "-*.xml");
+			string result = string.Empty;
 			if (fileSystemEntries.Length == 0)
 			{
-				text = "Arquivo não encontrado!";
+				result = "Arquivo não encontrado!";
 			}
 			else
 			{
-				string text2 = string.Empty;
+				string arquivoNFe = string.Empty;
 				// Only the last entry GetFileSystemEntries returns is kept. That order is not
 				// guaranteed, so with several matching files the chosen one can vary.
-				foreach (string text3 in fileSystemEntries)
+				foreach (string entrada in fileSystemEntries)
 				{
-					text2 = text3;
+					arquivoNFe = entrada;
 				}
-				if (File.Exists(str + nRec + "-protNFe.xml"))
+				if (File.Exists(pasta + nRec + "-protNFe.xml"))
 				{
 					XmlDocument xmlDocument = new XmlDocument();
 					xmlDocument.XmlResolver = null;
-					xmlDocument.Load(str + nRec + "-protNFe.xml");
+					xmlDocument.Load(pasta + nRec + "-protNFe.xml");
 					XmlNodeList childNodes = xmlDocument.DocumentElement.ChildNodes;
 					// Children before index 6 are never searched. If the document has fewer than
 					// seven children, Item(6) returns null and reading xmlNode.InnerXml below
@@ -889,13 +888,13 @@ namespace x509cert
 					// The SignatureNode registry value is inserted exactly as stored, with no
 					// escaping.
 					stringBuilder.Append("<NFe xmlns=\"http://www.portalfiscal.inf.br/nfe\">" + registryKey.GetValue("SignatureNode") + "</NFe>");
-					StreamReader streamReader = new StreamReader(text2);
+					StreamReader streamReader = new StreamReader(arquivoNFe);
 					while (!streamReader.EndOfStream)
 					{
 						// The XML declaration that opens the invoice file is dropped; every other
 						// line is appended as it is.
-						string text4 = streamReader.ReadLine();
-						stringBuilder.Append(text4.StartsWith("<?xml ") ? text4.Remove(0, text4.IndexOf("?>") + 2) : text4);
+						string linha = streamReader.ReadLine();
+						stringBuilder.Append(linha.StartsWith("<?xml ") ? linha.Remove(0, linha.IndexOf("?>") + 2) : linha);
 					}
 					streamReader.Close();
 					// Only a closing infProt tag is written here, so the InfProtNode registry
@@ -906,19 +905,19 @@ namespace x509cert
 					stringBuilder.Append("</protNFe>");
 					stringBuilder.Append("</nfeProc>");
 					// An earlier procNfe file for the same key is overwritten.
-					StreamWriter streamWriter = new StreamWriter(str + "Leitura\\" + chNFe + "-procNfe.xml");
+					StreamWriter streamWriter = new StreamWriter(pasta + "Leitura\\" + chNFe + "-procNfe.xml");
 					streamWriter.Write(stringBuilder.ToString());
 					streamWriter.Close();
-					text = str + "Leitura\\" + chNFe + "-procNfe.xml";
+					result = pasta + "Leitura\\" + chNFe + "-procNfe.xml";
 				}
 				else
 				{
-					Interaction.MsgBox("Arquivo " + str + nRec + "-protNFe.xml não encontrado!", MsgBoxStyle.OkOnly | MsgBoxStyle.Information);
-					text = "Arquivo não encontrado!";
+					Interaction.MsgBox("Arquivo " + pasta + nRec + "-protNFe.xml não encontrado!", MsgBoxStyle.OkOnly | MsgBoxStyle.Information);
+					result = "Arquivo não encontrado!";
 				}
 			}
 			registryKey.Close();
-			return text;
+			return result;
 		}
 
 		/// <summary>
